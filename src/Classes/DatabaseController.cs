@@ -107,9 +107,7 @@ namespace ReminderInbox.Classes
 
             try
             {
-                // This entry says "Statuses" even though categories are loaded, so log searches
-                // for categories will not find the finish entry.
-                Diagnostic.AddLog("Getting Statuses Finished");
+                Diagnostic.AddLog("Getting Categories Finished");
                 return CategoryAdapter.GetData();
             }
             catch (Exception Error)
@@ -777,9 +775,8 @@ namespace ReminderInbox.Classes
             {
                 Diagnostic.AddLog("Loading Issues Error: " + Error.Message);
             }
-            // This row belongs to no table and was built with a null builder, so touching its
-            // columns will throw; callers must check before using it.
-            return new DatabaseDataSet.IssuesRow(null);
+            // No issue has this Id, or the load failed: callers check for null.
+            return null;
         } 
     }
 }

@@ -327,14 +327,15 @@ namespace ReminderInbox.Pages
                     adapt.Delete(_SelectedSubCategory.ID, _SelectedSubCategory.SubCategory);
                     System.Data.OleDb.OleDbCommand adcmd = new System.Data.OleDb.OleDbCommand();
                     System.Data.OleDb.OleDbDataAdapter admda = new System.Data.OleDb.OleDbDataAdapter();
-                    //Notes
+                    //Issues
                     adcmd.Connection = adapt.Connection;
                     adcmd.Parameters.AddWithValue("@SubCategory_Id", _SelectedSubCategory.ID);
-                    adcmd.CommandText = "Update Notes set SubCategory_Id=-1 where SubCategory_Id=?;";
+                    adcmd.CommandText = "Update Issues set SubCategory_Id=-1 where SubCategory_Id=?;";
                     admda.UpdateCommand = adcmd;
                     adcmd.Connection.Open();
                     admda.UpdateCommand.ExecuteNonQuery();
                     adcmd.Connection.Close();
+                    //Notes
                     adcmd.CommandText = "Update Notes set SubCategory_Id=-1 where SubCategory_Id=?;";
                     admda.UpdateCommand = adcmd;
                     adcmd.Connection.Open();

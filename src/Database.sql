@@ -1,0 +1,13 @@
+CREATE TABLE [Users] ([ID] COUNTER PRIMARY KEY, [Name] TEXT(255), [LogIn] TEXT(255), [EmailAddress] TEXT(255), [Department] TEXT(255), [IsActive] YESNO, [IsAdmin] YESNO, [CanEditEmail] YESNO, [CanEditIssues] YESNO, [CanEditNotes] YESNO, [DateCreated] DATETIME);
+CREATE TABLE [EmailSettings] ([ID] COUNTER PRIMARY KEY, [UserName] TEXT(255), [Password] TEXT(255), [ServerReceive] TEXT(255), [PortReceive] INTEGER, [ServerSend] TEXT(255), [PortSend] INTEGER, [UseSSL] YESNO, [EmailAddress] TEXT(255), [SettingsSet] YESNO);
+CREATE TABLE [Issues] ([ID] COUNTER PRIMARY KEY, [Header] MEMO, [Message] MEMO, [DateCreated] DATETIME, [Email_Id] INTEGER, [UserName] TEXT(255), [Category_Id] INTEGER, [SubCategory_Id] INTEGER, [Phase_Id] INTEGER, [Priority] INTEGER, [Guid] TEXT(255), [User_Id] INTEGER);
+CREATE TABLE [Notes] ([ID] COUNTER PRIMARY KEY, [Issue_Id] INTEGER, [Note] MEMO, [DateCreated] DATETIME, [IsComplete] YESNO, [EmailReminder] YESNO, [ReminderDate] TEXT(255), [Category_Id] INTEGER, [SubCategory_Id] INTEGER, [User_Id] INTEGER, [UserName] TEXT(255), [Assigned_User_Id] INTEGER, [Assigned_User_Name] TEXT(255), [Guid] TEXT(255));
+CREATE TABLE [Categories] ([ID] COUNTER PRIMARY KEY, [Category] TEXT(255), [IsActive] YESNO);
+CREATE TABLE [SubCategories] ([ID] COUNTER PRIMARY KEY, [SubCategory] TEXT(255));
+CREATE TABLE [Status] ([ID] COUNTER PRIMARY KEY, [Status] TEXT(255));
+CREATE TABLE [Emails] ([ID] COUNTER PRIMARY KEY, [CCAddress] MEMO, [DateReceived] DATETIME, [Email_UId] TEXT(255), [FromAddress] MEMO, [HasAttachments] YESNO, [Header] MEMO, [IsRead] YESNO, [Message] MEMO);
+CREATE TABLE [EmailAttachments] ([ID] COUNTER PRIMARY KEY, [Email_Id] INTEGER, [FileName] TEXT(255));
+INSERT INTO [Status] ([Status]) VALUES ('Open');
+INSERT INTO [Status] ([Status]) VALUES ('In Progress');
+INSERT INTO [Status] ([Status]) VALUES ('Complete');
+INSERT INTO [Users] ([Name], [LogIn], [EmailAddress], [Department], [IsActive], [IsAdmin], [CanEditEmail], [CanEditIssues], [CanEditNotes]) VALUES ('Administrator', 'admin', '', '', True, True, True, True, True);
