@@ -392,10 +392,10 @@ namespace ReminderInbox.Pages
                     MainWindow.Get_App_Controller().Database.Save_New_Issue(textbox_subject.Text,
                         TextBox_Message_Str, _Email.Id, "", _ID.ToString(), CategoryId, SubCategoryId, priority, status);
 
-                    // Marks the source email read in the database and in memory, then refreshes
-                    // the email page so the list shows it.
-                    MainWindow.Get_App_Controller().Database.Change_Emails_To_Read(_Email);
+                    // Marks the source email read in memory and then in the database, which saves
+                    // its IsRead, then refreshes the email page so the list shows it.
                     _Email.IsRead = true;
+                    MainWindow.Get_App_Controller().Database.Change_Emails_To_Read(_Email);
 
                     _EmailFrame.Refresh();
 
@@ -905,7 +905,7 @@ namespace ReminderInbox.Pages
         {
             if (DataGrid_Newnotes.SelectedIndex != -1)
             {
-                MainWindow.Get_Main_Frame().Content = new Page_Note(this, (DatabaseDataSet.NotesRow)DataGrid_Newnotes.SelectedItem, _NoteTable,DataGrid_Newnotes);
+                MainWindow.Get_Main_Frame().Content = new Page_Note(this, (DatabaseDataSet.NotesRow)DataGrid_Newnotes.SelectedItem, _NoteTable ?? notedataset,DataGrid_Newnotes);
             }
         }
 
