@@ -158,7 +158,7 @@ namespace ReminderInbox.Classes
         /// </summary>
         private static string Safe_File_Name(string Name)
         {
-            return string.Join("_", Path.GetFileName(Name).Split(Path.GetInvalidFileNameChars()));
+            return string.Join("_", Name.Split(Path.GetInvalidFileNameChars()));
         }
 
         /// <summary>
