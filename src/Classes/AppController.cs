@@ -248,9 +248,9 @@ namespace ReminderInbox.Classes
                     {
 
                         // ReminderDate is a string parsed with the current culture, in a form like
-                        // "11/20/13 12:00:00"; a value that does not parse throws and ends the
-                        // whole loop. -1 means the task has no assignee.
-                        if (task.EmailReminder && DateTime.Parse(task.ReminderDate) <= DateTime.Now && task.Assigned_User_Id != -1)
+                        // "11/20/13 12:00:00"; an empty one means no reminder and is skipped.
+                        // -1 means the task has no assignee.
+                        if (task.EmailReminder && string.IsNullOrEmpty(task.ReminderDate) == false && DateTime.Parse(task.ReminderDate) <= DateTime.Now && task.Assigned_User_Id != -1)
                         {
                             //Get users email address from assigned user
                             DatabaseDataSet.UsersRow assigned_user = Users.Where(c => c.ID == task.Assigned_User_Id).First();

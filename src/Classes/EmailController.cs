@@ -38,9 +38,9 @@ namespace ReminderInbox.Classes
         }
 
         /// <summary>
-        /// Saves each message on the server whose UID the database doesn't know yet as an unread
-        /// email, archives it as UID.eml and stores its attachments. Does nothing unless the
-        /// settings are set.
+        /// Saves each message on the server whose UID the database doesn't know yet, and that has
+        /// no archive file (a deleted email stays deleted), as an unread email, archives it as
+        /// UID.eml and stores its attachments. Does nothing unless the settings are set.
         /// </summary>
         public void Download_New_Emails(DatabaseDataSet.EmailSettingsRow Settings, DatabaseController Database, string EmailFolder, string AttachmentFolder)
         {
@@ -62,12 +62,13 @@ namespace ReminderInbox.Classes
                         IList<string> UIds = Client.GetMessageUids();
                         for (int i = 0; i < UIds.Count; i++)
                         {
-                            if (Database.Get_Email_ID_From_UID(UIds[i]) != -1)
+                            string ArchiveFile = Path.Combine(EmailFolder, Safe_File_Name(UIds[i]) + ".eml");
+                            if (Database.Get_Email_ID_From_UID(UIds[i]) != -1 || File.Exists(ArchiveFile))
                             {
                                 continue;
                             }
                             MimeMessage Message = Client.GetMessage(i);
-                            Message.WriteTo(Path.Combine(EmailFolder, Safe_File_Name(UIds[i]) + ".eml"));
+                            Message.WriteTo(ArchiveFile);
 
                             Email em = new Email { };
                             em.Email_UId = UIds[i];

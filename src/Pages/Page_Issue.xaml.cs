@@ -213,11 +213,12 @@ namespace ReminderInbox.Pages
                 DataGrid_Newnotes.ItemsSource = _NoteTable.Where(c => c.Issue_Id == _IssueRow.ID).ToList();
             }
 
-            // First() finds the display name for the stored ID. It throws if the ID is missing
-            // from the lists loaded above, and categories include only active rows.
+            // Each lookup finds the display name for the stored ID. First() throws if the ID is
+            // missing from the lists loaded above; categories include only active rows, so an
+            // inactive category gives no name there and the box stays empty.
             if (_IssueRow.Category_Id != -1)
             {
-                string _CategoryStr = categories.Where(c => c.ID == _IssueRow.Category_Id).First().Category;
+                string _CategoryStr = categories.Where(c => c.ID == _IssueRow.Category_Id).FirstOrDefault()?.Category;
                 combobox_Category.Text = _CategoryStr;
             }
 

@@ -155,6 +155,11 @@ service anvil {{
             Assert.Equal("total 42", File.ReadAllText(Path.Combine(attachments, fileName)));
             Assert.Equal(2, Directory.GetFiles(archive, "*.eml").Length);
             Assert.Single(Directory.GetFiles(attachments));
+
+            // The Inbox's Delete button: the email stays on the server but is not downloaded again.
+            Assert.Equal(1, Execute(new DatabaseDataSetTableAdapters.EmailsTableAdapter(), "delete * from emails where ID=?;", first.Id));
+            controller.Download_New_Emails(Settings(true), Database, archive, attachments);
+            Assert.Equal("Invoice", Assert.Single(Database.Get_Unread_Emails()).Header);
         }
     }
 
