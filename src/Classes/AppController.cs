@@ -248,15 +248,15 @@ namespace ReminderInbox.Classes
                     {
 
                         // ReminderDate is a string parsed with the current culture, in a form like
-                        // "11/20/13 12:00:00"; an empty one means no reminder and is skipped.
-                        // -1 means the task has no assignee.
-                        if (task.EmailReminder && string.IsNullOrEmpty(task.ReminderDate) == false && DateTime.Parse(task.ReminderDate) <= DateTime.Now && task.Assigned_User_Id != -1)
+                        // "11/20/13 12:00:00"; an empty one, or one that does not parse, means no
+                        // reminder and is skipped. -1 means the task has no assignee.
+                        if (task.EmailReminder && string.IsNullOrEmpty(task.ReminderDate) == false && DateTime.TryParse(task.ReminderDate, out DateTime ReminderDate) && ReminderDate <= DateTime.Now && task.Assigned_User_Id != -1)
                         {
-                            //Get users email address from assigned user
-                            DatabaseDataSet.UsersRow assigned_user = Users.Where(c => c.ID == task.Assigned_User_Id).First();
+                            //Get users email address from assigned user; null when no user has that ID
+                            DatabaseDataSet.UsersRow assigned_user = Users.Where(c => c.ID == task.Assigned_User_Id).FirstOrDefault();
 
 
-                            if (!String.IsNullOrEmpty(assigned_user.EmailAddress))
+                            if (assigned_user != null && !String.IsNullOrEmpty(assigned_user.EmailAddress))
                             {
                                 //send notification to assigned user
                             
@@ -328,6 +328,9 @@ namespace ReminderInbox.Classes
                                         }
                                         catch (Exception ex)
                                         {
+                                            // Closed here too, so the next task's reset can open it.
+                                            oledbAdapter.UpdateCommand.Connection.Close();
+                                            Diagnostic.AddLog("Resetting Email Reminder Error: " + ex.Message);
                                         }
 
 
@@ -379,7 +382,8 @@ namespace ReminderInbox.Classes
 
 
                     // Commas in the To string let one message go to several addresses at once.
-                    MailMessage mail = new MailMessage(EmailSettings.EmailAddress, To, Subject, Message);
+                    // Disposed when this block is left, sent or not, which releases the attached file.
+                    using MailMessage mail = new MailMessage(EmailSettings.EmailAddress, To, Subject, Message);
 
                     //attach attachment
                     if (AttachmentPath != "")

@@ -188,6 +188,7 @@ namespace ReminderInbox.Classes
                 EmailAdapter.Connection.ConnectionString = ConnectionString;
             }
 
+            bool Saved = true;
             try
             {
                 Diagnostic.AddLog("Saving New Emails: Started");
@@ -197,8 +198,7 @@ namespace ReminderInbox.Classes
                     foreach (var Email in NewEmails)
                     {
                         // Each insert has its own try so one failing email is logged and skipped
-                        // while the rest are still saved; the method still returns true when some
-                        // or all inserts failed.
+                        // while the rest are still saved; the method then returns false.
                         try
                         {
                             // The argument order must match the generated Insert signature of the
@@ -209,11 +209,12 @@ namespace ReminderInbox.Classes
                         catch (Exception Error)
                         {
                             Diagnostic.AddLog("Saving New Emails Error: " + Error.Message);
+                            Saved = false;
                         }
                     }
                 }
                 Diagnostic.AddLog("Saving New Emails: Complete");
-                return true;
+                return Saved;
             }
             catch (Exception Error)
             {
@@ -403,8 +404,8 @@ namespace ReminderInbox.Classes
             OleDBAdapter.UpdateCommand = OleDbCom;
             try
             {
-                // The connection is opened and closed by hand; if ExecuteNonQuery throws, Close is
-                // skipped and the connection stays open until it is collected.
+                // The connection is opened and closed by hand; if ExecuteNonQuery throws, the catch
+                // closes it.
                 OleDBAdapter.UpdateCommand.Connection.Open();
                 // The logged count is the number of rows matched by Id; 0 means no email had that
                 // Id, yet the method still returns true.
@@ -414,6 +415,7 @@ namespace ReminderInbox.Classes
             }
             catch (Exception Error)
             {
+                OleDbConn.Close();
                 Diagnostic.AddLog("Changing Email to Read Failed: " + Error.Message);
             }
             return false;

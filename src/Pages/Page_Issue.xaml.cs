@@ -476,6 +476,9 @@ namespace ReminderInbox.Pages
                             _IssueListFrame.Calculate_Status_Totals();
                             _IssueListFrame.DataGrid_Issues.ItemsSource = null;
                             _IssueListFrame.DataGrid_Notes.ItemsSource = null;
+                            // Like the other branches, Save is disabled only once the save has
+                            // gone through, so a refused or failed save can be pressed again.
+                            Button_Save.IsEnabled = false;
 
                         }
                         catch (Exception ex)
@@ -557,10 +560,6 @@ namespace ReminderInbox.Pages
                         MessageBox.Show("Please enter an issue");
                     }
                 }
-
-                // This runs after whichever branch ran, so Save can be pressed only once per visit
-                // to the page.
-                Button_Save.IsEnabled = false;
             }
             else
             {
@@ -700,7 +699,7 @@ namespace ReminderInbox.Pages
                                 Datepicker_ReminderDate.SelectedDate = null;
 
                                 // Logs the ID found for the note. Any failure is written to the
-                                // log only, with no message shown to the user.
+                                // log and shown to the user.
                                 NewNoteId = MainWindow.Get_App_Controller().Database.Get_Note_Id_From_Guid(newguid);
 
                                 Diagnostic.AddLog("New Note ID:" + NewNoteId.ToString());
@@ -710,6 +709,7 @@ namespace ReminderInbox.Pages
                             catch (Exception ex)
                             {
                                 Diagnostic.AddLog("Issue Page, Adding New Note: " + ex.Message);
+                                MessageBox.Show("Failed to save note: " + ex.Message);
                             }
                         }
                         else
@@ -863,6 +863,7 @@ namespace ReminderInbox.Pages
                             catch (Exception ex)
                             {
                                 Diagnostic.AddLog("Issue Page, Adding New Note: " + ex.Message);
+                                MessageBox.Show("Failed to save note: " + ex.Message);
                             }
                         }
                         else
@@ -911,15 +912,19 @@ namespace ReminderInbox.Pages
         }
 
         /// <summary>
-        /// Deletes issues that already exist in the database. It does nothing for a new issue, or
-        /// when no issue row is loaded.
+        /// Deletes issues that already exist in the database. This needs CanEditIssues or IsAdmin.
+        /// It does nothing for a new issue, or when no issue row is loaded.
         /// </summary>
         private void Button_Delete_Click(object sender, RoutedEventArgs e)
         {
             //Delete the Issue
             if (_IssueRow != null)
             {
-                if (!Is_New_Issue)
+                if (!(MainWindow.Get_App_Controller().User.CanEditIssues || MainWindow.Get_App_Controller().User.IsAdmin))
+                {
+                    MessageBox.Show("Your account settings do not allow you to edit issues");
+                }
+                else if (!Is_New_Issue)
                 {
                     System.Data.OleDb.OleDbDataAdapter Adapter = new System.Data.OleDb.OleDbDataAdapter();
                     System.Data.OleDb.OleDbCommand delCommand = new System.Data.OleDb.OleDbCommand();
@@ -946,6 +951,7 @@ namespace ReminderInbox.Pages
                     }
                     catch (Exception)
                     {
+                        delCommand.Connection.Close();
                         MessageBox.Show("Error: Failed to delete issue");
                     }
                 }

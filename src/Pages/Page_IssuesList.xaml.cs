@@ -298,10 +298,10 @@ namespace ReminderInbox.Pages
                 {
                     var RowObject = (DatabaseDataSet.NotesRow)e.Row.DataContext;
 
-                    // ReminderDate is stored as a string, so a value that DateTime.Parse cannot
-                    // read is reported by the catch below; a past date on an incomplete note turns
-                    // the row LightSalmon.
-                    if (RowObject.IsComplete == false && string.IsNullOrEmpty(RowObject.ReminderDate) == false && DateTime.Parse(RowObject.ReminderDate) < DateTime.Now)
+                    // ReminderDate is stored as a string, so a value that DateTime.TryParse cannot
+                    // read leaves the row as it is; a past date on an incomplete note turns the row
+                    // LightSalmon.
+                    if (RowObject.IsComplete == false && string.IsNullOrEmpty(RowObject.ReminderDate) == false && DateTime.TryParse(RowObject.ReminderDate, out DateTime ReminderDate) && ReminderDate < DateTime.Now)
                     {
                         e.Row.Background = System.Windows.Media.Brushes.LightSalmon;
                     }

@@ -123,11 +123,12 @@ namespace ReminderInbox.Pages
 			}
 
 			this.textbox_newnote.Text = this._NoteRow.Note;
-            if (!string.IsNullOrEmpty(this._NoteRow.ReminderDate))
+            if (!string.IsNullOrEmpty(this._NoteRow.ReminderDate) && DateTime.TryParse(this._NoteRow.ReminderDate, out DateTime ReminderDate))
             {
-                // DateTime.Parse reads with the current culture, matching the ToShortDateString
-                // format used when saving; a date saved under another culture may not parse back.
-                this.Datepicker_ReminderDate.SelectedDate = DateTime.Parse(this._NoteRow.ReminderDate);
+                // DateTime.TryParse reads with the current culture, matching the ToShortDateString
+                // format used when saving; a date saved under another culture may not parse back,
+                // and then the date box stays empty.
+                this.Datepicker_ReminderDate.SelectedDate = ReminderDate;
             }
             this.CheckBox_IsComplete.IsChecked = this._NoteRow.IsComplete;
             this.CheckBox_EmailReminder.IsChecked = this._NoteRow.EmailReminder;
@@ -267,9 +268,13 @@ namespace ReminderInbox.Pages
 							// Guid.
 							NewNoteId = MainWindow.Get_App_Controller().Database.Get_Note_Id_From_Guid(NewNoteGuid);
 							Diagnostic.AddLog("New Note Page:" + NewNoteId.ToString());
+							// Disabled once the note is saved, so the page cannot insert the same
+							// note twice.
+							this.Button_AddNewNote.IsEnabled = false;
 
 						}catch (Exception ex){
 							Diagnostic.AddLog("New Note Page, Adding New Note Failed: " + ex.Message);
+							MessageBox.Show("Failed to save note: " + ex.Message);
 						}
 					}
 					else
@@ -334,9 +339,11 @@ namespace ReminderInbox.Pages
 							Adapter.Update(this._NotesTable);
 
 							Diagnostic.AddLog("New Note Page:" + NewNoteId.ToString());
+							this.Button_AddNewNote.IsEnabled = false;
 						}
 						catch (Exception ex){
 							Diagnostic.AddLog("New Note Page Error: " + ex.Message);
+							MessageBox.Show("Failed to save note: " + ex.Message);
 						}
 					}
 					else
@@ -344,9 +351,6 @@ namespace ReminderInbox.Pages
 						MessageBox.Show("Enter a new note");
 					}
 				}
-				// Disabled once a save is attempted, so the page cannot insert the same note
-				// twice.
-				this.Button_AddNewNote.IsEnabled = false;
 			}
 			else
 			{

@@ -182,6 +182,9 @@ namespace ReminderInbox.Pages
                 catch (Exception ex)
                 {
                     Diagnostic.AddLog("Setting page, Creating new category Error: " + ex.Message);
+                    categories.RejectChanges();
+                    _SelectedCategory = null;
+                    MessageBox.Show("Could not add category");
                 }
             }
         }
@@ -229,6 +232,7 @@ namespace ReminderInbox.Pages
                 catch (Exception ex)
                 {
                     Diagnostic.AddLog("Setting page, Deleting Category Error: " + ex.Message);
+                    MessageBox.Show("Could not delete category, please try again");
                 }
             }
         }
@@ -306,6 +310,9 @@ namespace ReminderInbox.Pages
                 catch (Exception ex)
                 {
                     Diagnostic.AddLog("Setting page, Saving Sub Category Selected failed: " + ex.Message);
+                    subcategories.RejectChanges();
+                    _SelectedSubCategory = null;
+                    MessageBox.Show("Could not add Sub-category");
                 }
             }
         }
@@ -353,6 +360,7 @@ namespace ReminderInbox.Pages
                 catch (Exception ex)
                 {
                     Diagnostic.AddLog("Setting page, Deleting Sub Category Selected failed: " + ex.Message);
+                    MessageBox.Show("Could not delete Sub-category, please try again");
                 }
             }
         }
@@ -366,8 +374,9 @@ namespace ReminderInbox.Pages
         {
             Diagnostic.AddLog("Setting page, Email Test Started");
             
-            if (MainWindow.Get_App_Controller().Email.Check_Connection_Settings(textbox_EmailAccount.Text, textbox_emailpassword.Text,
-                int.Parse(textbox_receivingport.Text), textbox_receivingserver.Text, checkbox_useSSL.IsChecked.Value, 0, ""))
+            // A receiving port that is not a number fails the test like a refused connection.
+            if (int.TryParse(textbox_receivingport.Text, out int PortReceive) && MainWindow.Get_App_Controller().Email.Check_Connection_Settings(textbox_EmailAccount.Text, textbox_emailpassword.Text,
+                PortReceive, textbox_receivingserver.Text, checkbox_useSSL.IsChecked.Value, 0, ""))
             {
                 _EmailRow.SettingsSet = true;
                 Diagnostic.AddLog("Setting page, Email Test Finished: Connected");

@@ -120,10 +120,10 @@ namespace ReminderInbox.Pages
             MainWindow.Get_App_Controller().Email.Get_New_Emails_From_Web();
             List<Classes.Email> _EmailList = MainWindow.Get_App_Controller().Database.Get_Unread_Emails();
 
+            datagrid_Emails.ItemsSource = null;
             if (_EmailList.Count > 0)
             {
                 EmailList = _EmailList;
-                datagrid_Emails.ItemsSource = null;
                 datagrid_Emails.ItemsSource = _EmailList;
             }
         }
@@ -183,6 +183,7 @@ namespace ReminderInbox.Pages
                 catch (Exception ex)
                 {
 
+                    Adaptercommand.Connection.Close();
                     MessageBox.Show("Error: Failed to delete email");
                 }
       

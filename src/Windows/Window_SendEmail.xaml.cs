@@ -66,9 +66,15 @@ namespace ReminderInbox.Windows
                     {
 
                         // Send_Email reports failure by returning false rather than throwing, so
-                        // the window hides even when nothing was sent.
-                        MainWindow.Get_App_Controller().Send_Email(_To, _Subject, _Message, _FilePath);
-                        this.Hide();
+                        // the window hides only when the mail went out.
+                        if (MainWindow.Get_App_Controller().Send_Email(_To, _Subject, _Message, _FilePath))
+                        {
+                            this.Hide();
+                        }
+                        else
+                        {
+                            MessageBox.Show("Failed to send email");
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -193,11 +199,11 @@ namespace ReminderInbox.Windows
 
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
+                // Only one file is sent, so the file just chosen replaces any listed before it and
+                // is the one selected.
+                combobox_attachments.Items.Clear();
                 combobox_attachments.Items.Add(dialog.FileName);
-                // Always selects the first item, not the one just added, once several files are
-                // listed.
                 combobox_attachments.SelectedIndex = 0;
-                // Only the last chosen file is sent, even though the list keeps every file picked.
                 _FilePath = dialog.FileName;
             }
         }
