@@ -232,20 +232,20 @@ namespace ReminderInbox
         /// <summary>
         /// The emails not yet read (query over Emails).
         /// </summary>
-        public partial class UnderEmailsDataTable : TypedTableBase<UnderEmailsRow>
+        public partial class UnreadEmailsDataTable : TypedTableBase<UnreadEmailsRow>
         {
-            public UnderEmailsDataTable()
+            public UnreadEmailsDataTable()
             {
-                TableName = "UnderEmails";
+                TableName = "UnreadEmails";
                 Add_Columns(this, "ID int, CCAddress text, DateReceived date, FromAddress text, HasAttachments bool, Header text, IsRead bool, Message text");
             }
-            protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new UnderEmailsRow(builder); }
-            protected override Type GetRowType() { return typeof(UnderEmailsRow); }
+            protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new UnreadEmailsRow(builder); }
+            protected override Type GetRowType() { return typeof(UnreadEmailsRow); }
         }
 
-        public partial class UnderEmailsRow : DataRow
+        public partial class UnreadEmailsRow : DataRow
         {
-            internal UnderEmailsRow(DataRowBuilder rb) : base(rb) { }
+            internal UnreadEmailsRow(DataRowBuilder rb) : base(rb) { }
             public int ID { get { return Get_Value<int>(this, "ID"); } set { this["ID"] = value; } }
             public string CCAddress { get { return Get_Value<string>(this, "CCAddress"); } set { this["CCAddress"] = value; } }
             public DateTime DateReceived { get { return Get_Value<DateTime>(this, "DateReceived"); } set { this["DateReceived"] = value; } }
@@ -498,9 +498,9 @@ namespace ReminderInbox.DatabaseDataSetTableAdapters
         }
     }
 
-    public partial class UnderEmailsTableAdapter : TableAdapterBase
+    public partial class UnreadEmailsTableAdapter : TableAdapterBase
     {
-        public DatabaseDataSet.UnderEmailsDataTable GetData() { return Get_Table(new DatabaseDataSet.UnderEmailsDataTable(), "[Emails] WHERE [IsRead] = False"); }
+        public DatabaseDataSet.UnreadEmailsDataTable GetData() { return Get_Table(new DatabaseDataSet.UnreadEmailsDataTable(), "[Emails] WHERE [IsRead] = False"); }
     }
 
     public partial class ReadEmailsTableAdapter : TableAdapterBase

@@ -35,7 +35,7 @@ namespace ReminderInbox.Classes
         IssuesTableAdapter IssueAdapter;
         NotesTableAdapter NotesAdapter;
         EmailSettingsTableAdapter EmailSettingsAdapter;
-        UnderEmailsTableAdapter UnreadEmailsAdapter;
+        UnreadEmailsTableAdapter UnreadEmailsAdapter;
         ReadEmailsTableAdapter ReadEmailsAdapter;
         CategoriesTableAdapter CategoryAdapter;
         SubCategoriesTableAdapter SubCategoryAdapter;
@@ -308,18 +308,16 @@ namespace ReminderInbox.Classes
             Diagnostic.AddLog("Getting Un-Read Emails Started");
             if (UnreadEmailsAdapter == null)
             {
-                // The adapter type is UnderEmailsTableAdapter while the field is
-                // UnreadEmailsAdapter; the generated adapter name is kept as is.
-                UnreadEmailsAdapter = new UnderEmailsTableAdapter();
+                UnreadEmailsAdapter = new UnreadEmailsTableAdapter();
                 UnreadEmailsAdapter.Connection.ConnectionString = ConnectionString;
             }
             try
             {
-                DatabaseDataSet.UnderEmailsDataTable emails = UnreadEmailsAdapter.GetData();
+                DatabaseDataSet.UnreadEmailsDataTable emails = UnreadEmailsAdapter.GetData();
 
                 if (emails.Rows.Count > 0)
                 {
-                    foreach (DatabaseDataSet.UnderEmailsRow row in emails.Rows)
+                    foreach (DatabaseDataSet.UnreadEmailsRow row in emails.Rows)
                     {
                         // Email_UId is not copied here, so emails from this list carry no UId.
                         Email em = new Email { };
