@@ -28,7 +28,6 @@ namespace ReminderInbox.Classes
         EmailController Email_Controller;
         DatabaseController Database_Controller;
         DatabaseDataSet.UsersRow ActiveUser;
-        DatabaseDataSet.EmailSettingsRow EmailSettings;
        
 
 

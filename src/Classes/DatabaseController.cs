@@ -347,9 +347,7 @@ namespace ReminderInbox.Classes
         /// </summary>
         public List<Email> Get_Read_Emails()
         {
-            // The variable name is shared with the unread method, but this list holds the read
-            // emails.
-            List<Email> UnreadEmails = new List<Email> { };
+            List<Email> ReadEmails = new List<Email> { };
             Diagnostic.AddLog("Getting Read Emails Started");
             if (ReadEmailsAdapter == null)
             {
@@ -373,17 +371,17 @@ namespace ReminderInbox.Classes
                         em.Id = row.ID;
                         em.Message = row.Message;
                         em.IsRead = row.IsRead;
-                        UnreadEmails.Add(em);
+                        ReadEmails.Add(em);
                     }
                 }
                 Diagnostic.AddLog("Getting Read Emails Finished");
-                return UnreadEmails;
+                return ReadEmails;
             }
             catch (Exception Error)
             {
                 Diagnostic.AddLog("Getting Read Emails Error: " + Error.Message);
             }
-            return UnreadEmails;
+            return ReadEmails;
         }
 
         /// <summary>
@@ -507,7 +505,7 @@ namespace ReminderInbox.Classes
         }
 
         /// <summary>
-        /// Gets issue id from gyid
+        /// Gets issue id from guid
         /// </summary>
         public int Get_Issue_Id_From_Guid(string Guid)
         {
@@ -742,10 +740,10 @@ namespace ReminderInbox.Classes
             try
             {
                 // A new adapter is built on each call and not cached.
-                OpenIssuesTableAdapter Adapther = new OpenIssuesTableAdapter();
-                Adapther.Connection.ConnectionString = ConnectionString;
+                OpenIssuesTableAdapter Adapter = new OpenIssuesTableAdapter();
+                Adapter.Connection.ConnectionString = ConnectionString;
                 Diagnostic.AddLog("Getting Open Tasks Finished");
-                return Adapther.GetData();
+                return Adapter.GetData();
             }
             catch (Exception Error)
             {
