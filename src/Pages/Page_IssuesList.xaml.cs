@@ -161,7 +161,7 @@ namespace ReminderInbox.Pages
         /// When neither a category nor a subcategory is chosen, no branch below runs and both grids
         /// stay empty.
         /// </summary>
-        private void combobox_View_Click(object sender, RoutedEventArgs e)
+        private void button_View_Click(object sender, RoutedEventArgs e)
         {
                 DataGrid_Issues.ItemsSource = null;
                 DataGrid_Notes.ItemsSource = null; 

@@ -550,7 +550,7 @@ namespace ReminderInbox.Pages
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void textbox_viewlog_Click(object sender, RoutedEventArgs e)
+        private void button_viewlog_Click(object sender, RoutedEventArgs e)
         {
             textbox_errorLog.Visibility = System.Windows.Visibility.Visible;
             textbox_errorLog.Text = Diagnostic.GetLog();
