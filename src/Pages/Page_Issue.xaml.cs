@@ -343,7 +343,7 @@ namespace ReminderInbox.Pages
             {
                 if (Is_Issue_From_Email)
                 {
-                    string TextBox_Message_Str = textbox_message.Text.ToString();
+                    string TextBox_Message_Str = textbox_message.Text;
 
                     //Create Unique Id
                     Guid _ID = Guid.NewGuid();
@@ -416,7 +416,7 @@ namespace ReminderInbox.Pages
                     // made from an email.
                     if (!string.IsNullOrEmpty(textbox_subject.Text))
                     {
-                        string TextBox_Message_Str = textbox_message.Text.ToString();
+                        string TextBox_Message_Str = textbox_message.Text;
 
                         NewIssueId = _IssueRow.ID;
 
@@ -496,7 +496,7 @@ namespace ReminderInbox.Pages
                 {
                     if (!string.IsNullOrEmpty(textbox_subject.Text))
                     {
-                        string TextBox_Message_Str = textbox_message.Text.ToString();
+                        string TextBox_Message_Str = textbox_message.Text;
 
                         //Create Unique Id
                         Guid _ID = Guid.NewGuid();

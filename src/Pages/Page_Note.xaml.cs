@@ -154,8 +154,7 @@ namespace ReminderInbox.Pages
 				// showing the not-from-issue text.
 				if (ParentIssue != null)
 				{
-					string IssueInfo = "";
-					IssueInfo = "Subject: " + ParentIssue.Header + System.Environment.NewLine + "-----------------------" +
+					string IssueInfo = "Subject: " + ParentIssue.Header + System.Environment.NewLine + "-----------------------" +
 						System.Environment.NewLine + ParentIssue.Message;
 
 					this.textbox_issue.Text = IssueInfo;
