@@ -131,9 +131,8 @@ namespace ReminderInbox.Pages
 
                     if (statuscount > 0 && item.Status != "Complete")
                     {
-                        // The count is added to the row's Status text, so each call appends again;
-                        // for example "Open (3)" followed by another call with 2 issues becomes
-                        // "Open (3) (2)".
+                        // The count is added to the Status text of rows that Get_Statuses has just
+                        // read, so each call shows one count, for example "Open (3)".
                         item.Status = (item.Status + " (" + statuscount.ToString()) + ")";
                     }
                     else if (statuscount > 0 && item.Status == "Complete")
