@@ -4,7 +4,6 @@ using System.Data.OleDb;
 using System.IO;
 using System.Linq;
 using MailKit.Net.Pop3;
-using MailKit.Net.Smtp;
 using MimeKit;
 
 namespace ReminderInbox.Classes
@@ -163,8 +162,8 @@ namespace ReminderInbox.Classes
         }
 
         /// <summary>
-        /// True when the POP3 server accepts the login and, when a sending server is given, the
-        /// SMTP server does too.
+        /// True when the POP3 server accepts the login. The sending server's values are not used:
+        /// the settings page passes none, and mail is sent with System.Net.Mail.
         /// </summary>
         public bool Check_Connection_Settings(string UserName, string Password, int PortReceive, string ServerReceive, bool UseSSL, int PortSend, string ServerSend)
         {
@@ -176,15 +175,6 @@ namespace ReminderInbox.Classes
                     Client.Connect(ServerReceive, PortReceive, UseSSL);
                     Client.Authenticate(UserName, Password);
                     Client.Disconnect(true);
-                }
-                if (PortSend != 0 && !string.IsNullOrEmpty(ServerSend))
-                {
-                    using (SmtpClient Client = new SmtpClient())
-                    {
-                        Client.Connect(ServerSend, PortSend, UseSSL);
-                        Client.Authenticate(UserName, Password);
-                        Client.Disconnect(true);
-                    }
                 }
                 Diagnostic.AddLog("Checking Connection Settings Finished");
                 return true;
